@@ -1,10 +1,7 @@
 /*
- * Carries a swap between machines with two named messages. The holder's client sends the host a
- * request naming the remote and its holder. Only the host decides: it checks the remote's uses left
- * and picks a random eligible teammate, then tells every client, itself included, who swaps with
- * whom and how many uses remain. Each client teleports the two players to each other's former
- * position and trades their isInsideFactory flags. Game members that can differ between game
- * versions are reached through GameMemberAccessor.
+ * Carries a swap between machines with two named messages: the holder's client asks the host, the
+ * host alone picks the teammate and tells every client, itself included, who swaps with whom and how
+ * many uses remain. Game members that can differ between game versions go through GameMemberAccessor.
  */
 using System.Linq;
 using GameNetcodeStuff;

@@ -10,7 +10,7 @@ namespace LethalLib.Modules
 {
     public static class NetworkPrefabs
     {
-        /// <summary>Every prefab made here, as the network knows them.</summary>
+        /// <summary>The prefabs the network knows.</summary>
         public static readonly List<GameObject> Registered = new List<GameObject>();
 
         public static GameObject CreateNetworkPrefab(string name)

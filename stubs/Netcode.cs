@@ -1,8 +1,6 @@
 /*
- * Stand-in for Unity Netcode for GameObjects (Unity.Netcode, with Unity.Collections' Allocator):
- * this process is the host, so a named message sent to the server or to all is handed at once to
- * the handler registered here under its name. Writers carry the values written, in order, to the
- * reader. Spawning a NetworkObject gives it an id and lists it in the spawned table.
+ * Stand-in for Unity Netcode (with Unity.Collections' Allocator): this process is the host, so a
+ * named message to the server or to all goes at once to the handler registered under its name.
  */
 using System;
 using System.Collections.Generic;
@@ -20,7 +18,6 @@ namespace Unity.Netcode
         public const ulong ServerClientId = 0;
         public static NetworkManager Singleton { get; private set; }
         public bool IsServer { get; private set; }
-        public ulong LocalClientId => ServerClientId;
         public CustomMessagingManager CustomMessagingManager { get; private set; }
         public NetworkSpawnManager SpawnManager { get; private set; }
 
@@ -50,13 +47,13 @@ namespace Unity.Netcode
         /// <summary>The only client in this process is the host, so only messages for it arrive.</summary>
         public void SendNamedMessage(string name, ulong clientId, FastBufferWriter messageStream)
         {
-            if (clientId == NetworkManager.Singleton.LocalClientId) SendNamedMessageToAll(name, messageStream);
+            if (clientId == NetworkManager.ServerClientId) SendNamedMessageToAll(name, messageStream);
         }
 
         public void SendNamedMessageToAll(string name, FastBufferWriter messageStream)
         {
             if (_handlers.TryGetValue(name, out var handler))
-                handler(NetworkManager.Singleton.LocalClientId, new FastBufferReader(messageStream.Values));
+                handler(NetworkManager.ServerClientId, new FastBufferReader(messageStream.Values));
         }
     }
 

@@ -1,9 +1,7 @@
 /*
- * Stand-in for the Unity engine (UnityEngine), which can't be had here: plain objects with only the
- * members the mod, the example and the tests use. Components live on GameObjects in a hierarchy,
- * AddComponent runs Awake on an active object (SetActive(true) runs it later otherwise), materials
- * keep their properties and textures their pixels. Nothing is rendered or heard; Time.time is
- * advanced by whoever plays the engine.
+ * Stand-in for the Unity engine: plain objects with only the members the mod, example and tests use.
+ * AddComponent runs Awake on an active object; nothing is rendered or heard; the program playing
+ * the engine advances Time.time.
  */
 using System;
 using System.Collections.Generic;
