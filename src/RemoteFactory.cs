@@ -37,7 +37,7 @@ namespace SwapRemoteMod
 
         public static Item Create()
         {
-            // 1. Network prefab: the thing that actually spawns.
+            // ---- Network prefab: the thing that actually spawns.
             GameObject prefab = NetworkPrefabs.CreateNetworkPrefab("SwapRemoteItem");
             // Part puts every child on the same layer, so the whole remote shares one layer.
             prefab.layer = 6;
