@@ -44,7 +44,7 @@ namespace SwapRemoteMod
             prefab.tag = "PhysicsProp";
 
             // ---- Visuals: a little remote control with a glowing red button
-            MeshRenderer mainRenderer = Part(prefab, PrimitiveType.Cube, "Body", new Vector3(0f, 0f, 0f), new Vector3(0.075f, 0.13f, 0.035f), Vector3.zero, Body);
+            MeshRenderer mainRenderer = Part(prefab, PrimitiveType.Cube, "Body", Vector3.zero, new Vector3(0.075f, 0.13f, 0.035f), Vector3.zero, Body);
             Part(prefab, PrimitiveType.Cube, "Stripe", new Vector3(0f, -0.045f, 0.018f), new Vector3(0.077f, 0.012f, 0.002f), Vector3.zero, Yellow);
             Part(prefab, PrimitiveType.Cylinder, "ButtonBase", new Vector3(0f, 0.02f, 0.019f), new Vector3(0.05f, 0.004f, 0.05f), new Vector3(90f, 0f, 0f), Dark);
             MeshRenderer button = Part(prefab, PrimitiveType.Cylinder, "Button", new Vector3(0f, 0.02f, 0.026f), new Vector3(0.038f, 0.007f, 0.038f), new Vector3(90f, 0f, 0f), Red);
@@ -103,7 +103,7 @@ namespace SwapRemoteMod
             item.verticalOffset = 0.06f;
             item.restingRotation = new Vector3(90f, 0f, 0f);
             item.positionOffset = new Vector3(0f, 0.02f, 0f);
-            item.rotationOffset = new Vector3(0f, 0f, 0f);
+            item.rotationOffset = Vector3.zero;
             item.toolTips = new[] { "Swap with a random teammate : [LMB]" };
             // Empty collections are used instead of nulls.
             item.spawnPositionTypes = new List<ItemGroup>();
